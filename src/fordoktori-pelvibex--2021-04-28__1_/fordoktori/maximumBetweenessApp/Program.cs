@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
 using topMetaCore;
-using topMetaCore.neighborhoods;
-using topSolisWets;
 using System.IO;
 using topMetaCore.algorithms.tvns;
-using topMetaCore.algorithms.tts;
-using topMetaCore.penalty;
 using topMetaCore.algorithms.tem;
 using topMetaCore.algorithms;
 using tvnsApp.algorithms.popvns;
