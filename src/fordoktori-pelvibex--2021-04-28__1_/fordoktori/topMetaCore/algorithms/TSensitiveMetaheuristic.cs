@@ -43,8 +43,6 @@ namespace topMetaCore.algorithms
         protected void StartRun()
         {
             this.startEvaluations = TargetSolution.Evaluations;
-            this.bestSolution = null;
-            this.improvements.Clear();
             this.stopwatch.Restart();
         }
 

@@ -43,9 +43,10 @@ namespace tvnsApp.algorithms.popvns
                 populations[p] = new T[subPops.Length];
                 for (int i = 0; i < subPops.Length; i++)
                 {
-                    var member = p == 0 ? subPops[i] : (T)subPops[i].Copy();
+                    var member = subPops[i];
                     if (p > 0)
                     {
+                        member = (T)member.Copy();
                         member.RandomInit();
                     }
                     member.LocalSearch();
