@@ -77,10 +77,26 @@ namespace maximumBetweenessApp.Tests
         {
             var x = new MaximumBetweenessSolution(problem);
             x.RandomInit();
-            var y = (MaximumBetweenessSolution)x.Copy();
+            for (int k = 1; k <= 4; k++)
+            {
+                for (int t = 0; t < 50; t++)
+                {
+                    var y = (MaximumBetweenessSolution)x.Copy();
 
-            Assert.True(y.Randomize(3, new TargetSolution[] { x }));
-            Assert.InRange(y.SolutionCodeDistance(x), 1, 3);
+                    Assert.True(y.Randomize(k, new TargetSolution[] { x }));
+                    Assert.InRange(y.SolutionCodeDistance(x), 1, k);
+                }
+            }
+        }
+
+        [Fact]
+        public void ModifyToResrictingSolutionsBringsTheSolutionWithinMaxDist()
+        {
+            var x = Order(0, 1, 2, 3, 4);
+            var y = Order(1, 2, 3, 4, 0);
+
+            Assert.True(y.ModifyToResrictingSolutions(new TargetSolution[] { x }, 1));
+            Assert.Equal(1, y.SolutionCodeDistance(x));
         }
     }
 }

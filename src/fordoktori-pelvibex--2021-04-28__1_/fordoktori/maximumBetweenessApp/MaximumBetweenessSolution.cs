@@ -293,6 +293,11 @@ namespace maximumBetweenessApp
         private double SwapSolutionDistanceDifference(int[] solInversePermutation, int i, int j)
         {
             if (i == j) return 0;
+            // Swapping items i and j splits their cycle when they share one, else it joins their two cycles
+            for (int item = solInversePermutation[p[i]]; item != i; item = solInversePermutation[p[item]])
+            {
+                if (item == j) return -1;
+            }
             return 1;
         }
 
