@@ -73,7 +73,7 @@ namespace maximumBetweenessApp.Tests
         }
 
         [Fact]
-        public void RandomizeWithARestrictingSolutionStaysWithinKSwapsOfItAndDiffers()
+        public void RandomizeWithARestrictingSolutionStaysWithinKSwapsOfItDiffersAndIsEvaluated()
         {
             var x = new MaximumBetweenessSolution(problem);
             x.RandomInit();
@@ -85,6 +85,8 @@ namespace maximumBetweenessApp.Tests
 
                     Assert.True(y.Randomize(k, new TargetSolution[] { x }));
                     Assert.InRange(y.SolutionCodeDistance(x), 1, k);
+                    var fitness = y.FitnessValue;
+                    Assert.Equal(y.FitnessFunction(), fitness);
                 }
             }
         }

@@ -615,6 +615,7 @@ namespace maximumBetweenessApp
                 }
             }
             newMBSol.CopyTo(this);
+            this.Evaluate();
             return true;
         }
 

@@ -67,7 +67,6 @@ namespace tvnsApp.algorithms.popvns
                         var restricting = new TargetSolution[] { x };
                         if (y.Randomize(distances[p, i], restricting))
                         {
-                            y.Evaluate();
                             y.LocalSearch();
                             if (y.ModifyToResrictingSolutions(restricting, mdMax))
                             {
