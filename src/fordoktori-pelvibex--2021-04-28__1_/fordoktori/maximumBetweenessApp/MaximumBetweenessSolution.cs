@@ -30,8 +30,7 @@ namespace maximumBetweenessApp
             {
                 if (problem.LSType == LSType.FirstImprovement)
                 {
-                    var vvv = First1Change();
-                    if (vvv)
+                    if (First1Change())
                     {
                         continue;
                     }
@@ -39,8 +38,7 @@ namespace maximumBetweenessApp
                     return;
                 } else if(problem.LSType == LSType.BestImprovement)
                 {
-                    var vvv = Best1Change();
-                    if (vvv)
+                    if (Best1Change())
                     {
                         continue;
                     }
