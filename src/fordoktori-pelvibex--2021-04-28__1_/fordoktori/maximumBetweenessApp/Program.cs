@@ -109,7 +109,7 @@ namespace maximumBetweenessApp
                     {
                         if (RandomNumbers.NextDouble() < 0.5)
                         {
-                            tempP[j] = RandomNumbers.NextDouble() * 0.5; ;
+                            tempP[j] = RandomNumbers.NextDouble() * 0.5;
                         }
                         else
                         {
